@@ -9,6 +9,11 @@ namespace Microsoft.PIX
         // Stores the native HDR Texture renderer.
         private HDRTextureNative* _native;
 
+        public HDRTexture()
+        {
+            _native = HDRTextureNative.@new();
+        }
+
         /// <summary>
         /// Free the texture resources.
         /// </summary>
@@ -64,6 +69,16 @@ namespace Microsoft.PIX
         public int Render(RenderParams rp)
         {
             return Render(rp, null);
+        }
+
+        public int Render(RenderParams rp, SamplePosition[] samplePositions)
+        {
+            fixed (SamplePosition* positions = samplePositions)
+            {
+                int result = HDRTextureNative.Render(_native, &rp, positions, samplePositions != null ? (uint)samplePositions.Length : 0u);
+                GC.KeepAlive(this);
+                return result;
+            }
         }
 
         /// <summary>
@@ -201,6 +216,11 @@ namespace Microsoft.PIX
         {
             // The flag is ignored; disposing and finalizing both run the same native teardown.
             MarshalCleanUp();
+        }
+
+        ~HDRTexture()
+        {
+            Dispose(false);
         }
 
         public void Dispose()

@@ -12,6 +12,7 @@ namespace Microsoft.PIX
     // MeshMouseFeedback
     // MeshPrimitiveSelectionResult
     // MeshRenderingOptions
+    // RenderParams
     // SamplePosition
     // TlasBuildEditPatch
     // TlasDesc
@@ -330,6 +331,12 @@ namespace Microsoft.PIX
         Leaves = 1,
         Hierarchy = 2,
         Both = 3,
+    }
+
+    public struct RenderParams
+    {
+        public int Width;
+        public int Height;
     }
 
     public struct SamplePosition
