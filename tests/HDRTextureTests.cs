@@ -75,6 +75,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void GpuImageSourceRendersTheTexture()
+        {
+            fixed (uint* texels = new uint[] { 1, 2, 3, 4 })
+            using (HDRTexture texture = new HDRTexture())
+            {
+                texture.SetTextureProperties(2, 2, 28, 0, 1, 0, 1, 0, 0, 0, 0, 0);
+                texture.SetTextureData((IntPtr)texels, 0, 0, 0);
+                GpuImageSource source = texture;
+
+                Assert.Equal(0, source.Render(2, 2));
+                uint[] pixels = new uint[4];
+                fixed (uint* buffer = pixels)
+                {
+                    Assert.Equal(0, source.Swap((IntPtr)buffer, 2, 2, 4));
+                }
+                Assert.Equal(new uint[] { 1, 2, 3, 4 }, pixels);
+            }
+        }
+
+        [Fact]
         public void DisposeTwiceIsHarmless()
         {
             HDRTexture texture = new HDRTexture();

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.PIX
 {
-    public unsafe partial class HDRTexture : IDisposable
+    public unsafe partial class HDRTexture : IDisposable, GpuImageSource
     {
         // Stores the native HDR Texture renderer.
         private HDRTextureNative* _native;
@@ -79,6 +79,11 @@ namespace Microsoft.PIX
                 GC.KeepAlive(this);
                 return result;
             }
+        }
+
+        public int Render(int width, int height)
+        {
+            return Render(new RenderParams { Width = width, Height = height });
         }
 
         /// <summary>
