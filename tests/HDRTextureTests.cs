@@ -6,14 +6,13 @@ namespace Program.Tests
 {
     public unsafe class HDRTextureTests
     {
-        // Renders at width x height and swaps the image back, one uint a pixel.
-        private static uint[] RenderAndSwap(HDRTexture texture, int width, int height)
+        // Swaps the rendered image of width x height pixels back, one uint a pixel.
+        private static uint[] SwapImage(GpuImageSource source, int width, int height)
         {
-            Assert.Equal(0, texture.Render(new RenderParams { Width = width, Height = height }));
             uint[] pixels = new uint[width * height];
             fixed (uint* buffer = pixels)
             {
-                Assert.Equal(0, texture.Swap((IntPtr)buffer, width, height, 4));
+                Assert.Equal(0, source.Swap((IntPtr)buffer, width, height, 4));
             }
             return pixels;
         }
@@ -27,7 +26,8 @@ namespace Program.Tests
                 texture.SetTextureProperties(2, 2, 28, 0, 1, 0, 1, 0, 0, 0, 0, 0);
                 texture.SetTextureData((IntPtr)texels, 0, 0, 0);
 
-                Assert.Equal(new uint[] { 1, 1, 2, 2, 1, 1, 2, 2, 3, 3, 4, 4, 3, 3, 4, 4 }, RenderAndSwap(texture, 4, 4));
+                Assert.Equal(0, texture.Render(new RenderParams { Width = 4, Height = 4 }));
+                Assert.Equal(new uint[] { 1, 1, 2, 2, 1, 1, 2, 2, 3, 3, 4, 4, 3, 3, 4, 4 }, SwapImage(texture, 4, 4));
                 Assert.Equal(4, texture.GetWidth());
                 Assert.Equal(4, texture.GetHeight());
             }
@@ -52,7 +52,8 @@ namespace Program.Tests
                 texture.SetTextureProperties(4, 1, 28, 0, 1, 0, 1, 2, 2, 1, 2, 1);
                 texture.SetTextureData((IntPtr)texels, 0, 0, 0);
                 texture.SetTextureData((IntPtr)(texels + 2), 0, 1, 0);
-                Assert.Equal(new uint[] { 1, 2, 3, 4 }, RenderAndSwap(texture, 4, 1));
+                Assert.Equal(0, texture.Render(new RenderParams { Width = 4, Height = 1 }));
+                Assert.Equal(new uint[] { 1, 2, 3, 4 }, SwapImage(texture, 4, 1));
             }
         }
 
@@ -85,12 +86,7 @@ namespace Program.Tests
                 GpuImageSource source = texture;
 
                 Assert.Equal(0, source.Render(2, 2));
-                uint[] pixels = new uint[4];
-                fixed (uint* buffer = pixels)
-                {
-                    Assert.Equal(0, source.Swap((IntPtr)buffer, 2, 2, 4));
-                }
-                Assert.Equal(new uint[] { 1, 2, 3, 4 }, pixels);
+                Assert.Equal(new uint[] { 1, 2, 3, 4 }, SwapImage(source, 2, 2));
             }
         }
 
