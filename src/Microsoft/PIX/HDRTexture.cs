@@ -217,7 +217,7 @@ namespace Microsoft.PIX
 
         //! Dispose the object, and free the native resources.
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // The flag is ignored; disposing and finalizing both run the same native teardown.
             MarshalCleanUp();
