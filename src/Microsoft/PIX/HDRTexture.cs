@@ -61,7 +61,7 @@ namespace Microsoft.PIX
         {
             // The IntPtr is reinterpreted as an ID3D11Texture2D pointer. The caller must pass a
             // valid texture or zero. Negative index or tile values wrap to large uint values.
-            int result = HDRTextureNative.SetTextureData(_native, (ID3D11Texture2D*)(void*)texture, (uint)index, (uint)tileX, (uint)tileY);
+            int result = HDRTextureNative.SetTextureData(_native, (ID3D11Texture2D*)texture, (uint)index, (uint)tileX, (uint)tileY);
             GC.KeepAlive(this);
             return result;
         }
@@ -168,7 +168,7 @@ namespace Microsoft.PIX
         /// </summary>
         public IntPtr GetShaderResourceView()
         {
-            IntPtr result = (IntPtr)(void*)HDRTextureNative.GetShaderResourceView(_native);
+            IntPtr result = (IntPtr)HDRTextureNative.GetShaderResourceView(_native);
             GC.KeepAlive(this);
             return result;
         }
@@ -188,7 +188,7 @@ namespace Microsoft.PIX
                 GC.KeepAlive(this);
                 return hr;
             }
-            device = (IntPtr)(void*)HDRTextureNative.GetDevice(_native);
+            device = (IntPtr)HDRTextureNative.GetDevice(_native);
             GC.KeepAlive(this);
             return 0;
         }
