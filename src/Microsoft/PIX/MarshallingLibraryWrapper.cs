@@ -156,7 +156,7 @@ namespace Microsoft.PIX
         /// <summary>
         /// The numeric values are the contract with native code; do not renumber them.
         /// </summary>
-        ST2048 = 2,
+        ST2084 = 2,
     }
 
     public enum DisplayPurpose : int
