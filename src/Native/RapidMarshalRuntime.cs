@@ -80,7 +80,7 @@ namespace Native
         public override string ToString()
         {
             string nestedString = NestedException != null ? NestedException.ToString() : String.Empty;
-            string innerString = InnerException != null ? InnerException.ToString() : String.Empty; ;
+            string innerString = InnerException != null ? InnerException.ToString() : String.Empty;
 
             return String.Format(formatString, this.GetType(),
                         this.Message != null ? this.Message : String.Empty,

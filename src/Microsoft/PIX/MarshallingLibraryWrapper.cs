@@ -245,7 +245,7 @@ namespace Microsoft.PIX
         public float SelectedVertexColor_g;                     /**< Selected Vertex data. */
         public float SelectedVertexColor_b;                     /**< Selected Vertex data. */
         public float SelectedVertexColor_a;                     /**< Selected Vertex data. */
-    };
+    }
 
     public enum MeshIgnoreW : int
     {
